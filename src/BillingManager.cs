@@ -574,6 +574,11 @@ public class BillingManager : SingletonMonoBehaviour<BillingManager>
 	private void InitGooglePlayToken()
 	{
 		GooglePlayManager.ActionOAuthTokenLoaded += ActionOAuthTokenLoaded;
+
+		if (GALMEZA.Services.GooglePlay.GooglePlayServiceUtils.IsServicesAvailable())
+		{
+			GooglePlayConnection.Instance.Connect();
+		}
 	}
 
 	private void ActionOAuthTokenLoaded(string token)
