@@ -234,7 +234,7 @@ public class BillingManager : SingletonMonoBehaviour<BillingManager>
     {
         if (_checkMessageQueueTimer <= 0)
         {
-            if (!_sslStreamLocked && _messageDataQueue.Count > 0 && _googlePlayConnected && !string.IsNullOrEmpty(_billingIp))
+            if (!_sslStreamLocked && !_needCheckSocket && _messageDataQueue.Count > 0 && _googlePlayConnected && !string.IsNullOrEmpty(_billingIp))
             {
                 Connect();
             }
@@ -250,10 +250,10 @@ public class BillingManager : SingletonMonoBehaviour<BillingManager>
         _billingSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 		try
         {
-            _billingSocket.BeginConnect(_billingIp, _billingPort, OnEndConnect, null);
-
 			_needCheckSocket = true;
 			_checkSocketTimer = CHECK_SOCKET_TIME;
+
+            _billingSocket.BeginConnect(_billingIp, _billingPort, OnEndConnect, null);
         }
         catch (Exception e)
         {
@@ -263,9 +263,8 @@ public class BillingManager : SingletonMonoBehaviour<BillingManager>
 	
 	private void OnEndConnect(IAsyncResult result)
     {
-		_needCheckSocket = false;
-
 		_billingSocket.EndConnect (result);
+		_needCheckSocket = false;
         _billingSocket.NoDelay = true;
 
 		_isEndConnectRecieved = true;

@@ -36,7 +36,7 @@ public abstract class SceneTest : IDisposable
 		for (float time = 0; time < seconds; time += 0.1f)
 		{
 			PlayerLoop.Step(0.1f);
-			Thread.Sleep(5);
+			Thread.Sleep(10);
 		}
 	}
 
@@ -53,7 +53,7 @@ public abstract class SceneTest : IDisposable
 	{
 		lock (_logs)
 		{
-			_logs.Add(condition);
+			_logs.Add(type + ": " + condition);
 		}
 	}
 }
