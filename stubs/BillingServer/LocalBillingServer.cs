@@ -59,12 +59,9 @@ public class LocalBillingServer : IDisposable
 			{
 				client = await _listener.AcceptTcpClientAsync();
 			}
-			catch (ObjectDisposedException)
+			catch (Exception e) when (e is ObjectDisposedException || e is SocketException)
 			{
-				return;
-			}
-			catch (SocketException)
-			{
+				// stopped
 				return;
 			}
 			_ = Answer(client);
