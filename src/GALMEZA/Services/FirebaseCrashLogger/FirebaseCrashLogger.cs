@@ -46,7 +46,7 @@ namespace GALMEZA.Services.FirebaseCrashLogger
                 _behavior = new DummyBehavior();
             }
 
-            return _behavior; ;
+            return _behavior;
         }
     }
 }
