@@ -257,7 +257,7 @@ public class BillingManager : SingletonMonoBehaviour<BillingManager>
         }
         catch (Exception e)
         {
-            Debug.Log(("###### Billing connect exeption : ip : " + _billingIp + " port : " + _billingPort + " message : " + e.Message));
+            Debug.Log("###### Billing connect exeption : ip : " + _billingIp + " port : " + _billingPort + " message : " + e.Message);
         }
     }
 	
@@ -275,7 +275,7 @@ public class BillingManager : SingletonMonoBehaviour<BillingManager>
         if (_billingSocket.Connected)
         {
             NetworkStream networkStream = new NetworkStream(_billingSocket);
-            _sslStream = new SslStream(networkStream, false, (CertificateValidationCallback), (CertificateSelectionCallback));
+            _sslStream = new SslStream(networkStream, false, CertificateValidationCallback, CertificateSelectionCallback);
 
             WWW reader = new WWW(_certPath);
             while (!reader.isDone)
@@ -363,7 +363,7 @@ public class BillingManager : SingletonMonoBehaviour<BillingManager>
 							if (_showErrorDialog)
 							{
 								ErrorDialog.Instance.SetError("Internet connection issues detected.\n " +
-									$"If you didn't get your coins restart the application.",
+									"If you didn't get your coins restart the application.",
 									() => { ErrorDialog.Instance.SetActive(false); },
 									() => { ErrorDialog.Instance.SetActive(false); }
 								);
@@ -471,7 +471,7 @@ public class BillingManager : SingletonMonoBehaviour<BillingManager>
 
         MemoryStream messageData = new MemoryStream(messageSize);
 
-		byte productPurchaseType = (isSubscription? (byte)CommandCode.SubscriptionPurchaseRequest : (byte)CommandCode.ProductPurchaseRequest);
+		byte productPurchaseType = isSubscription ? (byte)CommandCode.SubscriptionPurchaseRequest : (byte)CommandCode.ProductPurchaseRequest;
         messageData.WriteByte(productPurchaseType);
         messageData.Write(emailLength, 0, emailLength.Length);
         messageData.Write(emailBytes, 0, emailBytes.Length);
@@ -481,7 +481,7 @@ public class BillingManager : SingletonMonoBehaviour<BillingManager>
 		messageData.Write(productIdLength, 0, productIdLength.Length);
 		messageData.Write(productIdBytes, 0, productIdBytes.Length);
 
-        messageData.WriteByte((byte)APPLICATION_NUMBER);
+        messageData.WriteByte(APPLICATION_NUMBER);
 
         messageData.WriteByte((byte)(isConsumable ? 1 : 0));
         
@@ -532,7 +532,7 @@ public class BillingManager : SingletonMonoBehaviour<BillingManager>
 
         messageData.WriteByte(commandType);
         messageData.Write(paymentIdBytes, 0, paymentIdBytes.Length);
-        messageData.WriteByte((byte)APPLICATION_NUMBER);
+        messageData.WriteByte(APPLICATION_NUMBER);
         
         messageData.Close();
 		byte[] encrryptedMessage = GALMEZA.Utils.EncryptCommand (messageData.GetBuffer ());
