@@ -437,10 +437,8 @@ public class BillingManager : SingletonMonoBehaviour<BillingManager>
 	
 	public void WritePurchaseData (UM_PurchaseResult purchaseResult, bool isProductPurchased, bool isSubscription, bool isConsumable)
     {
-        var googlePurchaseInfo = purchaseResult.Google_PurchaseInfo;
-
         string email = GooglePlayManager.Instance.currentAccount;
-		string purchaseToken = googlePurchaseInfo.Token;
+		string purchaseToken = purchaseResult.Google_PurchaseInfo.Token;
 		string productId = purchaseResult.product.id;
         
         GALMEZA.Utils.WriteLog("[BillingManager] -> WritePurchaseData productId : "+ productId + " email : " + email);

@@ -13,8 +13,7 @@ namespace GALMEZA.Services.GooglePlay
 
                 AndroidJavaClass jGooglePlayAvailability = new AndroidJavaClass("com.google.android.gms.common.GoogleApiAvailability");
                 AndroidJavaObject jPlayServiceInstance = jGooglePlayAvailability.CallStatic<AndroidJavaObject>("getInstance");
-                int result = jPlayServiceInstance.Call<int>("isGooglePlayServicesAvailable", currentActivity);
-                GP_ConnectionResultCode resultCode = (GP_ConnectionResultCode)result; 
+                GP_ConnectionResultCode resultCode = (GP_ConnectionResultCode)jPlayServiceInstance.Call<int>("isGooglePlayServicesAvailable", currentActivity);
                 Debug.Log("PLAY_SERVICE_AVAILABLE_STATE::" + resultCode.ToString());
 
                 return resultCode == GP_ConnectionResultCode.SUCCESS;
