@@ -131,7 +131,7 @@ public class BillingManager : SingletonMonoBehaviour<BillingManager>
         _showErrorDialog = !state;
     }
 
-    bool _isEndConnectRecieved;
+    bool _isEndConnectReceived;
 
     private void OnSuccessJsonLoaded(bool isJsonLoaded)
 	{
@@ -160,9 +160,9 @@ public class BillingManager : SingletonMonoBehaviour<BillingManager>
 
 	private void CheckOnEndConnect()
 	{
-		if (_isEndConnectRecieved)
+		if (_isEndConnectReceived)
 		{
-			_isEndConnectRecieved = false;
+			_isEndConnectReceived = false;
 			StartCoroutine(CreateSSL());
 		}
 	}
@@ -267,7 +267,7 @@ public class BillingManager : SingletonMonoBehaviour<BillingManager>
 		_needCheckSocket = false;
         _billingSocket.NoDelay = true;
 
-		_isEndConnectRecieved = true;
+		_isEndConnectReceived = true;
 	}
 
 	private IEnumerator CreateSSL()
@@ -485,9 +485,9 @@ public class BillingManager : SingletonMonoBehaviour<BillingManager>
         
         messageData.Close();
 
-        byte[] encrryptedMessage = GALMEZA.Utils.EncryptCommand(messageData.GetBuffer());
+        byte[] encryptedMessage = GALMEZA.Utils.EncryptCommand(messageData.GetBuffer());
 
-		_messageDataQueue.Enqueue(encrryptedMessage);
+		_messageDataQueue.Enqueue(encryptedMessage);
 
         _purchaseResult = purchaseResult;
         _isProductPurchased = isProductPurchased;
@@ -533,9 +533,9 @@ public class BillingManager : SingletonMonoBehaviour<BillingManager>
         messageData.WriteByte(APPLICATION_NUMBER);
         
         messageData.Close();
-		byte[] encrryptedMessage = GALMEZA.Utils.EncryptCommand (messageData.GetBuffer ());
+		byte[] encryptedMessage = GALMEZA.Utils.EncryptCommand (messageData.GetBuffer ());
 
-		_messageDataQueue.Enqueue(encrryptedMessage);
+		_messageDataQueue.Enqueue(encryptedMessage);
 		if (_messageDataQueue.Count == 1)
         {
             Connect();
