@@ -47,7 +47,7 @@ public class BillingManager : SingletonMonoBehaviour<BillingManager>
 	private UM_PurchaseResult _purchaseResult;
 	private bool _isProductConsumable = true;
 	private bool _isProductPurchased = false;
-	private bool _isProductSubscripted = false;
+	private bool _isProductSubscription = false;
 
     private Queue<byte[]> _messageDataQueue = new Queue<byte[]>(10); // queue of binary message data to send to billing server
     private Dictionary<long, UM_PurchaseResult> _purchaseResultsDictionary = new Dictionary<long, UM_PurchaseResult>(); // store purchase result to save or remove product
@@ -335,7 +335,7 @@ public class BillingManager : SingletonMonoBehaviour<BillingManager>
                     // not enough products for payment, need to save purchase data to return when we have it
 					if (paymentId < 0)
 					{
-						WritePurchaseData(_purchaseResult, _isProductPurchased, _isProductSubscripted, _isProductConsumable);
+						WritePurchaseData(_purchaseResult, _isProductPurchased, _isProductSubscription, _isProductConsumable);
                     }
                     // more good, start verify payment process
                     else
@@ -375,7 +375,7 @@ public class BillingManager : SingletonMonoBehaviour<BillingManager>
 							if (!_delayedPaymentIdList.Contains(paymentId))
 							{
 								_delayedPaymentIdList.Add(paymentId);
-								VerifyProduct(paymentId, _isProductSubscripted);
+								VerifyProduct(paymentId, _isProductSubscription);
 								_verifyTimer = _verifyDelayPaymentTime;
 							}
 
@@ -491,7 +491,7 @@ public class BillingManager : SingletonMonoBehaviour<BillingManager>
 
         _purchaseResult = purchaseResult;
         _isProductPurchased = isProductPurchased;
-        _isProductSubscripted = isSubscription;
+        _isProductSubscription = isSubscription;
         _isProductConsumable = isConsumable;
 
         GALMEZA.Utils.WriteLog("[BillingManager] -> WritePurchaseData message data queue length : " + _messageDataQueue.Count);

@@ -24,7 +24,7 @@ public class InAppListener : SingletonMonoBehaviour<InAppListener>
 	#region Action Handler
 	private void OnPurchaseFinishedHandler(UM_PurchaseResult result)
 	{
-		UM_InAppProduct google = result.product;
+		UM_InAppProduct product = result.product;
 
 		GALMEZA.Utils.WriteLog("[InAppListener] -> OnPurchaseFinished " + result.product.id + result.isSuccess + UM_InAppPurchaseManager.Client.IsProductPurchased(result.product));
 
@@ -34,12 +34,12 @@ public class InAppListener : SingletonMonoBehaviour<InAppListener>
             {                    
 				bool isSubscription = result.product.id.Contains("subscription");
 				SendMessageToBillingServer(result,
-							UM_InAppPurchaseManager.Client.IsProductPurchased(google),
-							isSubscription, google.IsConsumable);
+							UM_InAppPurchaseManager.Client.IsProductPurchased(product),
+							isSubscription, product.IsConsumable);
 			}
 		}
 
-		GoogleAnalyticsService.SendTransaction(result.product.id, "coins", google.CurrencyCode, 0f, 0f, 0f);
+		GoogleAnalyticsService.SendTransaction(result.product.id, "coins", product.CurrencyCode, 0f, 0f, 0f);
     }
 
 	public void ProcessPurchasedProduct(UM_PurchaseResult result, bool isProductPurchased)
